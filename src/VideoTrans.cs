@@ -331,10 +331,8 @@ namespace core
                                         if (this.Progress_TextBox.Text.IndexOf(Video_Source) == -1)
                                         {
                                             this.Progress_TextBox.AppendText(Video_Source + Environment.NewLine);
-                                            // Unlike the other sites, the count is logged before
-                                            // the increment, so numbering starts at 0.
-                                            Common.FreshBBS(this.Progress_ListBox, "下载地址分段提取 [" + StepVideoSource + "]");
                                             StepVideoSource++;
+                                            Common.FreshBBS(this.Progress_ListBox, "下载地址分段提取 [" + StepVideoSource + "]");
                                         }
                                         i = Video_Source_Start;
                                         i++; //向下搜索
@@ -407,7 +405,7 @@ namespace core
                     //5 提取标题 
                     Common.FreshBBS(this.Progress_ListBox, "正在提取标题...");
                     int S1 = Result.IndexOf("headImage" + (char)8 + "videoUrl");
-                    int S2 = Result.IndexOf("http", S1);
+                    int S2 = S1 == -1 ? -1 : Result.IndexOf("http", S1);
                     if (S1 == -1 || S2 == -1) { Common.FreshBBS(this.Progress_ListBox, "标题提取失败"); } else
                     {
                         // The title lies between the marker and the next "http"; the "playCounte"
