@@ -75,23 +75,25 @@ namespace core
                 // fetching the whole page.
                 HttpWebRequest hwRq = WebRequest.Create(Url) as HttpWebRequest;
                 hwRq.Method = "GET";
-                HttpWebResponse hwRp = hwRq.GetResponse() as HttpWebResponse;
-                StreamReader streamReader = new StreamReader(hwRp.GetResponseStream());
-                string StreamStr = streamReader.ReadLine();
-                while (StreamStr != null)
+                using (HttpWebResponse hwRp = hwRq.GetResponse() as HttpWebResponse)
+                using (StreamReader streamReader = new StreamReader(hwRp.GetResponseStream()))
                 {
-                    Result.AppendLine(StreamStr);
-                    // The line is lowered before the test, so FindUntilStr must be given in lower
-                    // case or it never matches and the whole body is read.
-                    if (StreamStr.ToLower().Contains(FindUntilStr)) //找到结束字符串就不再继续了
+                    string StreamStr = streamReader.ReadLine();
+                    while (StreamStr != null)
                     {
-                        break;
+                        Result.AppendLine(StreamStr);
+                        // The line is lowered before the test, so FindUntilStr must be given in lower
+                        // case or it never matches and the whole body is read.
+                        if (StreamStr.ToLower().Contains(FindUntilStr)) //找到结束字符串就不再继续了
+                        {
+                            break;
+                        }
+                        StreamStr = streamReader.ReadLine();
                     }
-                    StreamStr = streamReader.ReadLine();
+                    // The line holding the marker is kept, so a caller can cut the text up to the
+                    // closing tag.
+                    return Result.ToString();
                 }
-                // The line holding the marker is kept, so a caller can cut the text up to the
-                // closing tag.
-                return Result.ToString();
             }
             catch (Exception ex)
             {

@@ -46,9 +46,9 @@ namespace core
                 if (e.CurrentProgress > 0 && e.MaximumProgress > 0)
                 {
                     this.Progress_ProgressBar.Maximum = Convert.ToInt32(e.MaximumProgress);
-                    // The step is set to the current progress, so each event adds that amount to
-                    // the bar's value rather than setting it.
-                    this.Progress_ProgressBar.Step = Convert.ToInt32(e.CurrentProgress);
+                    // The current progress is a running total, so the step is what it adds to the
+                    // bar's value, which brings the bar to that total.
+                    this.Progress_ProgressBar.Step = Convert.ToInt32(e.CurrentProgress) - this.Progress_ProgressBar.Value;
                     this.Progress_ProgressBar.PerformStep();
                 }
                 else
@@ -167,7 +167,7 @@ namespace core
                 if (e.CurrentProgress > 0 && e.MaximumProgress > 0)
                 {
                     this.Progress_ProgressBar.Maximum = Convert.ToInt32(e.MaximumProgress);
-                    this.Progress_ProgressBar.Step = Convert.ToInt32(e.CurrentProgress);
+                    this.Progress_ProgressBar.Step = Convert.ToInt32(e.CurrentProgress) - this.Progress_ProgressBar.Value;
                     this.Progress_ProgressBar.PerformStep();
                 }
                 else

@@ -87,11 +87,16 @@ namespace VideoTrans.Tests
         [Fact]
         public void YoukuPageGivesTitleAndEachAddressOnce()
         {
-            using (MainForm Form = Run("http://v.youku.com/v_show/id_XNDQ4MTIzNDU2.html"))
+            // Three runs in a row: each reads the page only up to its title, and a response left
+            // open there would hold one of the connections to the host until the runs block.
+            for (int i = 0; i < 3; i++)
             {
-                Assert.Equal("美食之旅 第三期", Form.Progress_Title.Text);
-                Assert.Equal(new[] { "http://f.youku.com/120345678/st/01", "http://f.youku.com/120345678/st/02" }, Addresses(Form));
-                Assert.Equal(new[] { "正在提取标题...", "正在提取关键数据...", "下载地址分段提取 [1]", "下载地址分段提取 [2]", "下载地址提取成功" }, Log(Form));
+                using (MainForm Form = Run("http://v.youku.com/v_show/id_XNDQ4MTIzNDU2.html"))
+                {
+                    Assert.Equal("美食之旅 第三期", Form.Progress_Title.Text);
+                    Assert.Equal(new[] { "http://f.youku.com/120345678/st/01", "http://f.youku.com/120345678/st/02" }, Addresses(Form));
+                    Assert.Equal(new[] { "正在提取标题...", "正在提取关键数据...", "下载地址分段提取 [1]", "下载地址分段提取 [2]", "下载地址提取成功" }, Log(Form));
+                }
             }
         }
 
