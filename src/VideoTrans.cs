@@ -77,9 +77,9 @@ namespace core
                     int Start = SL.IndexOf("cid="); //开始标签
                     if (Start == -1) throw new Exception("找不到关键数据:cid");
                     int End = SL.IndexOf("&aid", Start); //结束标签
-                    // The cut keeps the "cid=" prefix, so aid can be appended straight after
+                    // The cut keeps the "cid=" prefix, so cid can be appended straight after
                     // "playurl?" as a query string.
-                    string aid = SL.Substring(Start, End - Start); //这是实际有效的ID
+                    string cid = SL.Substring(Start, End - Start); //这是实际有效的ID
 
                     //提取标题
                     int sta = SL.IndexOf("<h2>");
@@ -89,7 +89,7 @@ namespace core
                     if (sta < len && len != -1) { this.Progress_Title.Text = SL.Substring(sta + "<h2>".Length, len - sta - "<h2>".Length); }
 
                     //加载播放地址
-                    SL = Common.GetSource("http://interface.bilibili.tv/playurl?" + aid, "gb2312");//下载视频列表信息
+                    SL = Common.GetSource("http://interface.bilibili.tv/playurl?" + cid, "gb2312");//下载视频列表信息
 
                     //遍历可能的视频源，过滤重复项
                     try
