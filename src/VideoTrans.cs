@@ -302,15 +302,14 @@ namespace core
                     string cid = Result.Substring(STACID + "\"videoid\":\"".Length, LENCID - STACID - "\"videoid\":\"".Length);
 
                     //5 获取 M3U8
-                    Uri songUri = new System.Uri("http://v.youku.com/player/getM3U8/vid/" + cid + "/type/flv/ts/useKeyframe/0/v.m3u8");
-                    WebRequest wRqFilm = WebRequest.Create(songUri);
+                    WebRequest wRqFilm = WebRequest.Create("http://v.youku.com/player/getM3U8/vid/" + cid + "/type/flv/ts/useKeyframe/0/v.m3u8");
                     using (WebResponse wRpFilm = wRqFilm.GetResponse())
                     {
                         using (Stream stFilm = wRpFilm.GetResponseStream())
                         {
                             // Decodes with the system default encoding, and a byte order mark in
                             // the reply takes precedence.
-                            using (StreamReader srFilm = new StreamReader(stFilm, System.Text.Encoding.Default, true))
+                            using (StreamReader srFilm = new StreamReader(stFilm, Encoding.Default, true))
                             {
                                 string SL = srFilm.ReadToEnd();
 
