@@ -403,13 +403,13 @@ namespace core
 
                     //5 提取标题 
                     Common.FreshBBS(this.Progress_ListBox, "正在提取标题...");
-                    int S1 = Result.IndexOf("headImage" + (char)8 + "videoUrl");
+                    int S1 = Result.IndexOf("headImage\u0008videoUrl");
                     int S2 = S1 == -1 ? -1 : Result.IndexOf("http", S1);
                     if (S1 == -1 || S2 == -1) { Common.FreshBBS(this.Progress_ListBox, "标题提取失败"); } else
                     {
                         // The title lies between the marker and the next "http"; the "playCounte"
                         // text is removed from it.
-                        this.Progress_Title.Text = Result.Substring(S1 + ("headImage" + (char)8 + "videoUrl").Length, S2 - S1 - ("headImage" + (char)8 + "videoUrl").Length).Trim().Replace("playCounte", "");
+                        this.Progress_Title.Text = Result.Substring(S1 + "headImage\u0008videoUrl".Length, S2 - S1 - "headImage\u0008videoUrl".Length).Trim().Replace("playCounte", "");
                     }
                     Common.FreshBBS(this.Progress_ListBox, "下载地址提取成功[超清]");
                     this.Dispose();

@@ -106,7 +106,7 @@ namespace Sites
             {
                 string[] Labels = { "超清0n", "高清0n", "流畅0m" };
                 return "H\u0007message\u0002ok " + string.Concat(V.Urls.Take(3).Select((U, i) => Labels[i] + U + " "))
-                    + (V.Title == "-" ? "" : "headImage" + (char)8 + "videoUrl" + V.Title + "playCounte " + V.Urls[0] + " ");
+                    + (V.Title == "-" ? "" : "headImage\u0008videoUrl" + V.Title + "playCounte " + V.Urls[0] + " ");
             }
             return null;
         }
