@@ -391,13 +391,13 @@ namespace core
                         // Each quality label is looked up once; a missing one is skipped, and the
                         // address runs up to the next space.
                         int STA = Result.IndexOf(Face);
-                        if (STA == -1) { } else
+                        if (STA != -1)
                         {
                             int LEN = Result.IndexOf(" ", STA);
-                            string ss = Result.Substring(STA + Face.Length, LEN - STA - Face.Length);
+                            string Video_Source = Result.Substring(STA + Face.Length, LEN - STA - Face.Length);
                             // The first two characters of the label, the quality name, are written
                             // above its address.
-                            this.Progress_TextBox.AppendText(Face.Substring(0,2) + Environment.NewLine + ss + Environment.NewLine);
+                            this.Progress_TextBox.AppendText(Face.Substring(0,2) + Environment.NewLine + Video_Source + Environment.NewLine);
                         }
                     }
 
